@@ -1,0 +1,94 @@
+// Stand-in for System.Windows.Forms.SystemInformation.PowerStatus, which Mono's Windows Forms
+// does not implement on X11. It reads the battery from Linux's power-supply folder
+// (/sys/class/power_supply, or the folder named by SPINCYCLE_POWER_SUPPLY) and reports it the way
+// Windows does. Left out of the build on Windows, where the real call works.
+using System;
+using System.IO;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace SpinCycle
+{
+	public static class SystemInformation
+	{
+		public static PowerStatus PowerStatus
+		{
+			get
+			{
+				return new PowerStatus();
+			}
+		}
+
+		public static Rectangle VirtualScreen
+		{
+			get
+			{
+				return System.Windows.Forms.SystemInformation.VirtualScreen;
+			}
+		}
+	}
+
+	public class PowerStatus
+	{
+		private string battery;
+
+		public BatteryChargeStatus BatteryChargeStatus
+		{
+			get
+			{
+				float percent = BatteryLifePercent;
+				if (battery == null)
+				{
+					return BatteryChargeStatus.NoSystemBattery;
+				}
+				BatteryChargeStatus status = 0;
+				if (percent > 0.66f)
+				{
+					status = BatteryChargeStatus.High;
+				}
+				else if (percent < 0.05f)
+				{
+					status = BatteryChargeStatus.Critical;
+				}
+				else if (percent < 0.33f)
+				{
+					status = BatteryChargeStatus.Low;
+				}
+				if (Read("status") == "Charging")
+				{
+					status |= BatteryChargeStatus.Charging;
+				}
+				return status;
+			}
+		}
+
+		public float BatteryLifePercent
+		{
+			get
+			{
+				battery = null;
+				string folder = Environment.GetEnvironmentVariable("SPINCYCLE_POWER_SUPPLY") ?? "/sys/class/power_supply";
+				if (Directory.Exists(folder))
+				{
+					foreach (string entry in Directory.GetDirectories(folder))
+					{
+						battery = entry;
+						if (Read("type") == "Battery")
+						{
+							int capacity;
+							return int.TryParse(Read("capacity"), out capacity) ? capacity / 100f : 1f;
+						}
+					}
+				}
+				battery = null;
+				return 1f;
+			}
+		}
+
+		private string Read(string name)
+		{
+			string path = Path.Combine(battery, name);
+			return File.Exists(path) ? File.ReadAllText(path).Trim() : null;
+		}
+	}
+}
