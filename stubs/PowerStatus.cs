@@ -30,17 +30,16 @@ namespace SpinCycle
 
 	public class PowerStatus
 	{
-		private string battery;
-
 		public BatteryChargeStatus BatteryChargeStatus
 		{
 			get
 			{
-				float percent = BatteryLifePercent;
+				string battery = Battery();
 				if (battery == null)
 				{
 					return BatteryChargeStatus.NoSystemBattery;
 				}
+				float percent = BatteryLifePercent;
 				BatteryChargeStatus status = 0;
 				if (percent > 0.66f)
 				{
@@ -54,7 +53,7 @@ namespace SpinCycle
 				{
 					status = BatteryChargeStatus.Low;
 				}
-				if (Read("status") == "Charging")
+				if (Read(battery, "status") == "Charging")
 				{
 					status |= BatteryChargeStatus.Charging;
 				}
@@ -66,26 +65,30 @@ namespace SpinCycle
 		{
 			get
 			{
-				battery = null;
-				string folder = Environment.GetEnvironmentVariable("SPINCYCLE_POWER_SUPPLY") ?? "/sys/class/power_supply";
-				if (Directory.Exists(folder))
-				{
-					foreach (string entry in Directory.GetDirectories(folder))
-					{
-						battery = entry;
-						if (Read("type") == "Battery")
-						{
-							int capacity;
-							return int.TryParse(Read("capacity"), out capacity) ? capacity / 100f : 1f;
-						}
-					}
-				}
-				battery = null;
-				return 1f;
+				string battery = Battery();
+				int capacity;
+				return battery != null && int.TryParse(Read(battery, "capacity"), out capacity) ? capacity / 100f : 1f;
 			}
 		}
 
-		private string Read(string name)
+		// the folder of the first power supply whose type is Battery, or null
+		private static string Battery()
+		{
+			string folder = Environment.GetEnvironmentVariable("SPINCYCLE_POWER_SUPPLY") ?? "/sys/class/power_supply";
+			if (Directory.Exists(folder))
+			{
+				foreach (string entry in Directory.GetDirectories(folder))
+				{
+					if (Read(entry, "type") == "Battery")
+					{
+						return entry;
+					}
+				}
+			}
+			return null;
+		}
+
+		private static string Read(string battery, string name)
 		{
 			string path = Path.Combine(battery, name);
 			return File.Exists(path) ? File.ReadAllText(path).Trim() : null;
