@@ -681,7 +681,7 @@ namespace SpinCycle
 					}
 					break;
 				case 13:
-					if (fourway > 3)
+					if (fourway >= 3)
 					{
 						fourway = -1;
 					}
@@ -708,7 +708,7 @@ namespace SpinCycle
 					}
 					break;
 				case 14:
-					if (fourway > 3)
+					if (fourway >= 3)
 					{
 						fourway = -1;
 					}
@@ -777,13 +777,13 @@ namespace SpinCycle
 					lifeBias = (int)Math.Round(10.0 + (double)pointscount * 0.01);
 					if (!flipflop)
 					{
-						mypoints[Conversions.ToInteger(pos)].X = (float)((double)(cpx * 2) * 0.75);
-						targets[Conversions.ToInteger(pos), 0] = 0;
+						mypoints[Conversions.ToInteger(pos)].Y = (float)((double)(cpx * 2) * 0.75);
+						targets[Conversions.ToInteger(pos), 1] = 0;
 					}
 					else
 					{
-						mypoints[Conversions.ToInteger(pos)].X = (float)(cpy * 2);
-						targets[Conversions.ToInteger(pos), 0] = (int)Math.Round((double)(cpy * 2) * 0.25);
+						mypoints[Conversions.ToInteger(pos)].Y = (float)(cpy * 2);
+						targets[Conversions.ToInteger(pos), 1] = (int)Math.Round((double)(cpy * 2) * 0.25);
 					}
 					mypoints[Conversions.ToInteger(pos)].X = Conversions.ToSingle(Operators.ModObject(Operators.MultiplyObject(pos, 2), Width));
 					targets[Conversions.ToInteger(pos), 0] = Conversions.ToInteger(Operators.ModObject(Operators.MultiplyObject(pos, 2), Width));
@@ -801,7 +801,7 @@ namespace SpinCycle
 				{
 					onScreen++;
 				}
-				if (targets[Conversions.ToInteger(pos), 1] > 0 && targets[Conversions.ToInteger(pos), 1] < setresx + 1)
+				if (targets[Conversions.ToInteger(pos), 1] > 0 && targets[Conversions.ToInteger(pos), 1] < setresy + 1)
 				{
 					onScreen++;
 				}
@@ -833,7 +833,8 @@ namespace SpinCycle
 			fnt = new Font("Microsoft Sans Serif", fontSize, FontStyle.Regular);
 			cpx = (int)Math.Round((double)picbox[screennum].Width * 0.5);
 			cpy = (int)Math.Round((double)picbox[screennum].Height * 0.5);
-			mybuff = myContext.Allocate(picbox[0].CreateGraphics(), rec);
+			Graphics buffTarget = picbox[0].CreateGraphics();
+			mybuff = myContext.Allocate(buffTarget, rec);
 			mybuff.Graphics.CompositingMode = CompositingMode.SourceOver;
 			mybuff.Graphics.CompositingQuality = CompositingQuality.HighSpeed;
 			mybuff.Graphics.SmoothingMode = SmoothingMode.None;
@@ -851,7 +852,10 @@ namespace SpinCycle
 			do
 			{
 				mybuff.Graphics.FillRectangle(recbrush, rec);
-				mybuff.Render(picbox[screennum].CreateGraphics());
+				using (Graphics screenGraphics = picbox[screennum].CreateGraphics())
+				{
+					mybuff.Render(screenGraphics);
+				}
 				fade++;
 			}
 			while (fade <= 50);
@@ -1130,7 +1134,7 @@ namespace SpinCycle
 					{
 						init(i);
 					}
-					if (mypoints[i].Y < -20f || mypoints[i].Y > (float)(setresx + 20))
+					if (mypoints[i].Y < -20f || mypoints[i].Y > (float)(setresy + 20))
 					{
 						init(i);
 					}
@@ -1188,7 +1192,10 @@ namespace SpinCycle
 					}
 					for (int screen = 0; screen <= scre - 1; screen++)
 					{
-						mybuff.Render(picbox[screen].CreateGraphics());
+						using (Graphics screenGraphics = picbox[screen].CreateGraphics())
+						{
+							mybuff.Render(screenGraphics);
+						}
 					}
 					opstring = null;
 					Application.DoEvents();
@@ -1211,6 +1218,10 @@ namespace SpinCycle
 					yy = xx;
 					xx = swap;
 					fnt.Dispose();
+					msgFont.Dispose();
+					mybuff.Dispose();
+					buffTarget.Dispose();
+					hold = Conversions.ToInteger(rkey.GetValue("hold", 4));
 					movetrigger = 0;
 					Mainsub();
 				}
