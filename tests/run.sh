@@ -8,7 +8,7 @@ EXE=$PWD/bin/Release/net48/SpinCycle.exe
 WORK=$(mktemp -d)
 n=90
 while [ -e /tmp/.X$n-lock ]; do n=$((n + 1)); done
-Xvfb :$n -screen 0 1024x768x24 -nolisten tcp >/dev/null 2>&1 &
+Xvfb :$n -screen 0 1024x768x24 -nolisten tcp -noreset >/dev/null 2>&1 &
 XVFB=$!
 export DISPLAY=:$n
 trap 'kill $XVFB; pkill -f "mono $EXE"; rm -rf "$WORK"' EXIT
