@@ -39,7 +39,7 @@ namespace SpinCycle
 				{
 					return BatteryChargeStatus.NoSystemBattery;
 				}
-				float percent = BatteryLifePercent;
+				float percent = Percent(battery);
 				BatteryChargeStatus status = 0;
 				if (percent > 0.66f)
 				{
@@ -65,10 +65,15 @@ namespace SpinCycle
 		{
 			get
 			{
-				string battery = Battery();
-				int capacity;
-				return battery != null && int.TryParse(Read(battery, "capacity"), out capacity) ? capacity / 100f : 1f;
+				return Percent(Battery());
 			}
+		}
+
+		// the charge of the given battery folder from 0 to 1; 1 when there is none or it can't be read
+		private static float Percent(string battery)
+		{
+			int capacity;
+			return battery != null && int.TryParse(Read(battery, "capacity"), out capacity) ? capacity / 100f : 1f;
 		}
 
 		// the folder of the first power supply whose type is Battery, or null
