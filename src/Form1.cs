@@ -390,33 +390,23 @@ namespace SpinCycle
 			setresy = base.Height;
 			cycle = Conversions.ToBoolean(rkey.GetValue("cycle", false));
 			hold = Conversions.ToInteger(rkey.GetValue("hold", 4));
-			Array commandLineArgs = Environment.GetCommandLineArgs();
-			int argCount = commandLineArgs.Length;
-			if (argCount > 1)
+			string[] commandLineArgs = Environment.GetCommandLineArgs();
+			if (commandLineArgs.Length > 1)
 			{
-				if (Strings.InStr(string.Concat(RuntimeHelpers.GetObjectValue(NewLateBinding.LateIndexGet(commandLineArgs, new object[1]
-				{
-					1
-				}, null))), "c", CompareMethod.Binary) > 0)
+				if (Strings.InStr(commandLineArgs[1], "c", CompareMethod.Binary) > 0)
 				{
 					My.MyProject.Forms.Form2.Show();
 					base.TopMost = true;
 					WindowState = FormWindowState.Minimized;
 					My.MyProject.Forms.Form2.Show();
 				}
-				if (Strings.InStr(string.Concat(RuntimeHelpers.GetObjectValue(NewLateBinding.LateIndexGet(commandLineArgs, new object[1]
-				{
-					1
-				}, null))), "s", CompareMethod.Binary) > 0)
+				if (Strings.InStr(commandLineArgs[1], "s", CompareMethod.Binary) > 0)
 				{
 					base.TopMost = true;
 					WindowState = FormWindowState.Normal;
 					bootstrap();
 				}
-				if (Strings.InStr(string.Concat(RuntimeHelpers.GetObjectValue(NewLateBinding.LateIndexGet(commandLineArgs, new object[1]
-				{
-					1
-				}, null))), "p", CompareMethod.Binary) > 0)
+				if (Strings.InStr(commandLineArgs[1], "p", CompareMethod.Binary) > 0)
 				{
 					exits();
 				}
@@ -426,10 +416,7 @@ namespace SpinCycle
 				base.TopMost = true;
 				bootstrap();
 			}
-			if (Strings.InStr(string.Concat(RuntimeHelpers.GetObjectValue(NewLateBinding.LateIndexGet(commandLineArgs, new object[1]
-			{
-				1
-			}, null))), "c", CompareMethod.Binary) > 0)
+			if (Strings.InStr(commandLineArgs[1], "c", CompareMethod.Binary) > 0)
 			{
 				while (true)
 				{
@@ -1611,7 +1598,7 @@ namespace SpinCycle
 		[DebuggerStepThrough]
 		private void Picbox_Click(object sender, EventArgs e)
 		{
-			Form1_MouseClick(RuntimeHelpers.GetObjectValue(sender), (MouseEventArgs)e);
+			Form1_MouseClick(sender, (MouseEventArgs)e);
 		}
 	}
 }
