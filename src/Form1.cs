@@ -167,7 +167,7 @@ namespace SpinCycle
 
 		private PowerStatus power;
 
-		private int bl;
+		private BatteryChargeStatus bl;
 
 		private float blP;
 
@@ -1380,31 +1380,31 @@ namespace SpinCycle
 						blue[i] = b;
 					}
 				}
-				bl = (int)power.BatteryChargeStatus;
-				if (bl != 128)
+				bl = power.BatteryChargeStatus;
+				if (bl != BatteryChargeStatus.NoSystemBattery)
 				{
 					blP = power.BatteryLifePercent;
 					bls = null;
 					switch (bl)
 					{
-					case 8:
+					case BatteryChargeStatus.Charging:
 						text_col.Color = Color.BlueViolet;
 						break;
-					case 2:
+					case BatteryChargeStatus.Low:
 						text_col.Color = Color.Goldenrod;
-						if ((double)blP < 0.11)
+						if (blP < 0.11)
 						{
 							text_col.Color = Color.OrangeRed;
 						}
-						if ((double)blP < 0.15)
+						if (blP < 0.15)
 						{
 							bls = "Low Battery! " + Conversions.ToString(blP * 100f) + "%  ";
 						}
 						break;
-					case 4:
+					case BatteryChargeStatus.Critical:
 						text_col.Color = Color.OrangeRed;
 						bls = "Low Battery! " + Conversions.ToString(blP * 100f) + "%  ";
-						if ((double)blP < 0.05)
+						if (blP < 0.05)
 						{
 							exits();
 						}
