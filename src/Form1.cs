@@ -327,7 +327,7 @@ namespace SpinCycle
 		{
 			if (movetrigger > 15)
 			{
-				if (Math.Abs((int)(mousepos.X - Cursor.Position.X)) > 20 | Math.Abs((int)(mousepos.Y - Cursor.Position.Y)) > 20)
+				if (Math.Abs(mousepos.X - Cursor.Position.X) > 20 | Math.Abs(mousepos.Y - Cursor.Position.Y) > 20)
 				{
 					exits();
 				}
@@ -377,8 +377,7 @@ namespace SpinCycle
 				break;
 			}
 			Pdef = checked(pdefBase - Pdef * 2);
-			int lastPoint = checked((int)pointscount);
-			for (int i = 0; i <= lastPoint; i = checked(i + 1))
+			for (int i = 0; i <= pointscount; i++)
 			{
 				dred[i] = rng.Next(256);
 				dgreen[i] = rng.Next(256);
@@ -538,9 +537,9 @@ namespace SpinCycle
 					break;
 				case 2:
 					lifeBias = 30;
-					mypoints[Conversions.ToInteger(pos)] = new PointF(cpx + rng.Next(checked(-cpx) - 10, cpx + 11), cpy + rng.Next((int)Math.Round(checked(-((double)cpy) * 0.025)), (int)Math.Round((double)cpy * 0.025)));
+					mypoints[Conversions.ToInteger(pos)] = new PointF(cpx + rng.Next(-cpx - 10, cpx + 11), cpy + rng.Next((int)Math.Round(-(double)cpy * 0.025), (int)Math.Round((double)cpy * 0.025)));
 					targets[Conversions.ToInteger(pos), 0] = rng.Next(cpx - 40, cpx + 40);
-					targets[Conversions.ToInteger(pos), 1] = cpy + rng.Next((int)Math.Round(checked(-((double)cpy) * 0.75)), (int)Math.Round((double)cpy * 0.75));
+					targets[Conversions.ToInteger(pos), 1] = cpy + rng.Next((int)Math.Round(-(double)cpy * 0.75), (int)Math.Round((double)cpy * 0.75));
 					break;
 				case 3:
 					lifeBias = 10;
@@ -928,8 +927,8 @@ namespace SpinCycle
 						mypntsZ[i, 1] = p_death;
 						targets[i, 2] = 0;
 					}
-					int px = (int)Math.Round((double)Conversion.Int(mypoints[i].X));
-					int py = (int)Math.Round((double)Conversion.Int(mypoints[i].Y));
+					int px = (int)Math.Round(Conversion.Int(mypoints[i].X));
+					int py = (int)Math.Round(Conversion.Int(mypoints[i].Y));
 					int sizeInt = (int)Math.Round(Conversion.Int(size));
 					if (dred[i] > (double)red[i])
 					{
@@ -1088,7 +1087,7 @@ namespace SpinCycle
 							mybuff.Graphics.FillEllipse(colbrush, px - half, py - half, side, side);
 							continue;
 						case 11:
-							colbrush.Color = Color.FromArgb(alpha, (int)colbrush.Color.R, (int)colbrush.Color.G, (int)colbrush.Color.B);
+							colbrush.Color = Color.FromArgb(alpha, colbrush.Color.R, colbrush.Color.G, colbrush.Color.B);
 							coltmp = layer * 2 % 65;
 							mybuff.Graphics.FillEllipse(colbrush, px - (int)Math.Round((double)coltmp * 0.5), py - (int)Math.Round((double)coltmp * 0.5), coltmp, coltmp);
 							continue;
@@ -1099,7 +1098,7 @@ namespace SpinCycle
 						case 13:
 							colbrush.Color = Color.FromArgb(alpha, 255 - colbrush.Color.R, 255 - colbrush.Color.G, 255 - colbrush.Color.B);
 							mybuff.Graphics.FillRectangle(colbrush, px, py - half * 2, (int)Math.Round((double)(side - thickness) * 0.5), side);
-							colbrush.Color = Color.FromArgb(alpha, (int)colbrush.Color.R, (int)colbrush.Color.G, (int)colbrush.Color.B);
+							colbrush.Color = Color.FromArgb(alpha, colbrush.Color.R, colbrush.Color.G, colbrush.Color.B);
 							mybuff.Graphics.FillEllipse(colbrush, px, py - half * 2, (int)Math.Round((double)(side - thickness) * 0.5), side);
 							continue;
 						case 14:
@@ -1109,7 +1108,7 @@ namespace SpinCycle
 						}
 						if ((double)layer > size - (double)(Pdef + 3))
 						{
-							colbrush.Color = Color.FromArgb(alpha + 4, (int)colbrush.Color.R, (int)colbrush.Color.G, (int)colbrush.Color.B);
+							colbrush.Color = Color.FromArgb(alpha + 4, colbrush.Color.R, colbrush.Color.G, colbrush.Color.B);
 							mybuff.Graphics.DrawString(messages, msgFont, colbrush, (float)(px - half), (float)(py - half));
 						}
 					}
