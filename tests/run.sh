@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Builds SpinCycle, then runs the real exe under Mono on an Xvfb display of its own, with a
-# throwaway HOME (Mono keeps HKCU under it), played by xdotool: one test a job of ../shared/JOBS.md.
+# throwaway HOME (Mono keeps HKCU under it), played by xdotool: one test for each thing a user can do with it.
 set -u
 cd "$(dirname "$0")/.."
 dotnet build -c Release -nologo -v q SpinCycle.csproj || { echo "0 passed, 1 failed"; exit 1; }
@@ -124,16 +124,16 @@ test_critical_battery_ends() {
 	SPINCYCLE_POWER_SUPPLY=$WORK/power start /s && ends_ok 60
 }
 
-check "job 1: /s draws and keeps running" test_saver_runs
-check "job 1: no argument runs the saver" test_saver_runs_without_argument
-check "job 2: right button, Backspace and Enter keep it running" test_next_pattern_keeps_running
-check "job 3: a key ends it" test_key_ends
-check "job 3: a left click ends it" test_left_click_ends
-check "job 3: a mouse move of more than 20 px ends it" test_mouse_move_ends
-check "job 4: /p ends at once" test_preview_ends
-check "job 5: OK with nothing stored stores the defaults" test_settings_ok_stores_defaults
-check "job 5: changed settings are stored, shown and used" test_settings_changed_are_used
-check "job 5: Cancel stores nothing" test_settings_cancel_stores_nothing
-check "job 6: a critical battery ends the saver" test_critical_battery_ends
+check "/s draws and keeps running" test_saver_runs
+check "no argument runs the saver" test_saver_runs_without_argument
+check "right button, Backspace and Enter keep it running" test_next_pattern_keeps_running
+check "a key ends it" test_key_ends
+check "a left click ends it" test_left_click_ends
+check "a mouse move of more than 20 px ends it" test_mouse_move_ends
+check "/p ends at once" test_preview_ends
+check "/c: OK with nothing stored stores the defaults" test_settings_ok_stores_defaults
+check "/c: changed settings are stored, shown and used" test_settings_changed_are_used
+check "/c: Cancel stores nothing" test_settings_cancel_stores_nothing
+check "a critical battery ends the saver" test_critical_battery_ends
 echo "$passed passed, $failed failed"
 [ $failed -eq 0 ]
